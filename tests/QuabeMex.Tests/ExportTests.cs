@@ -95,5 +95,19 @@ namespace VELLERO.CommunicationGrid.dbx.Tests
       Assert.Equal(3, objRun.ReturnCode);
       Assert.Contains("relation \"no_such_table\" does not exist", objRun.Err);
     }
+
+    [Fact]
+    public void FunctionOfTheProgramsSettingsComputesAParameterValue()
+    {
+      Gateway objRun = new Gateway();
+      string sConfig = objRun.Config("c.xml", ITEMS.Replace("{last}", "1") + "<output name=\"o.xml\"/><constant name=\"Tag\" value=\"{tag}\"/>");
+      objRun.Run("-c", sConfig, "-p1", "tag", "-v1", "@Join('a', \"b c\", d)");
+      Assert.Equal(0, objRun.ReturnCode);
+      Assert.Contains("<Tag>a-b c-d</Tag>", objRun.Read("o.xml"));
+
+      objRun.Run("-c", sConfig, "-p1", "tag", "-v1", "@Unknown(a)");
+      Assert.Equal(1, objRun.ReturnCode);
+      Assert.Equal("Error: Unable to find function in current library.\n", objRun.Err);
+    }
   } // end class ExportTests
 } // end Tests

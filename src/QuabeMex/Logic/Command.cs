@@ -395,7 +395,7 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
                             {
 
                                 string sLibName = VELLERO.CommunicationGrid.Share.Data.File.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                                sLibName += "\\" + System.Configuration.ConfigurationManager.AppSettings[sFunc];
+                                sLibName += System.IO.Path.DirectorySeparatorChar + System.Configuration.ConfigurationManager.AppSettings[sFunc];
 
                                 myAssembly = Assembly.LoadFrom(sLibName);
                             }
