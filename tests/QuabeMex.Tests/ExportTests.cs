@@ -97,6 +97,19 @@ namespace VELLERO.CommunicationGrid.dbx.Tests
     }
 
     [Fact]
+    public void ForXmlSqlWritesItsOwnXml()
+    {
+      Gateway objRun = new Gateway();
+      objRun.Write("names.xsl", NAMES_XSL.Replace("{0}", ""));
+      string sSql = "<sql forxml=\"yes\">SELECT xmlelement(name \"Items\", xmlagg(xmlelement(name \"Item\", name) ORDER BY id)) FROM item</sql>";
+      objRun.Run("-c", objRun.Config("c.xml", sSql + "<output name=\"o.xml\"/>"));
+      Assert.Equal(0, objRun.ReturnCode);
+      Assert.Equal("<?xml version=\"1.0\" encoding=\"utf-8\"?><Items><Item>Anchor</Item><Item>Bolt</Item><Item>Chain</Item></Items>", objRun.Read("o.xml"));
+      objRun.Run("-c", objRun.Config("c.xml", sSql + "<output name=\"o.txt\"/><stylesheet name=\"names.xsl\"/>"));
+      Assert.Equal("Anchor;Bolt;Chain;", objRun.Read("o.txt").TrimStart('\uFEFF'));
+    }
+
+    [Fact]
     public void FunctionOfTheProgramsSettingsComputesAParameterValue()
     {
       Gateway objRun = new Gateway();

@@ -12,6 +12,7 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
     private enum grid_error_enum { gNo_Error, gEmpty };
 		private Configuration configuration;
 		private DataSet ds;
+		private string sXML = "";
 		private grid_error_enum eError = grid_error_enum.gNo_Error;
 		private bool bError = false;
 
@@ -63,6 +64,19 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
       try
       {
         VELLERO.CommunicationGrid.dbx.Data.Database objDB = new VELLERO.CommunicationGrid.dbx.Data.Database();
+        if (configuration.IsSQLForXML)
+        {
+          // The FOR XML result arrives as one column split across rows
+          System.Data.OleDb.OleDbDataReader rdData = objDB.SelectSQL(configuration.Connect, configuration.SQL);
+          object[] objData = new object[1];
+          while (rdData.Read())
+          {
+            rdData.GetValues(objData);
+            sXML += objData[0];
+          }
+          rdData.Close();
+        }
+        else
         ds = objDB.Read(
           configuration.Connect , 
           configuration.SQL  , 
@@ -70,7 +84,7 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
           configuration.Table, 
           configuration.Columns , 
           configuration.Constants );
-        if (ds.Tables[configuration.Table].Rows.Count == 0)
+        if (configuration.IsSQLForXML ? sXML.Length == 0 : ds.Tables[configuration.Table].Rows.Count == 0)
         {
           bError = true;
           eError = grid_error_enum.gEmpty;
@@ -100,7 +114,8 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
           textWriter.Formatting = Formatting.Indented;
           // Write data temporary file
           textWriter.WriteStartDocument();
-          ds.WriteXml(textWriter);
+          if (configuration.IsSQLForXML) textWriter.WriteRaw(sXML);
+          else ds.WriteXml(textWriter);
           textWriter.Close();
 
           // Load stylesheet
@@ -121,7 +136,8 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
           textWriter.Formatting = Formatting.Indented;
           // Write the data as XML tags
           textWriter.WriteStartDocument();
-          ds.WriteXml(textWriter);
+          if (configuration.IsSQLForXML) textWriter.WriteRaw(sXML);
+          else ds.WriteXml(textWriter);
           textWriter.Close();
         } //end if
       }
