@@ -4,9 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 
-if ! command -v pg_ctlcluster >/dev/null || [ ! -d /etc/postgresql/15/main ]; then
-  apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql
-fi
+command -v pg_ctlcluster >/dev/null || { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y postgresql; }
+[ -d /etc/postgresql/15/main ] || pg_createcluster 15 main
 pg_ctlcluster 15 main status >/dev/null || pg_ctlcluster 15 main start
 
 as_postgres() { runuser -u postgres -- psql -v ON_ERROR_STOP=1 -tAc "$1"; }
