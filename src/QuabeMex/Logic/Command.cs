@@ -230,44 +230,44 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
 
         public bool IsParameter(int parmnum)
         {
-            string cshort = CMD_SWITCH_PRM_L.Trim('#') + parmnum.ToString();
-            string clong = CMD_SWITCH_PRM_S.Trim('#') + parmnum.ToString();
+            string clong = CMD_SWITCH_PRM_L.Trim('#') + parmnum.ToString();
+            string cshort = CMD_SWITCH_PRM_S.Trim('#') + parmnum.ToString();
 
-            if (dSwitches.ContainsKey(cshort)) return (true);
-            else if (dSwitches.ContainsKey(clong)) return (true);
+            if (dSwitches.ContainsKey(clong)) return (true);
+            else if (dSwitches.ContainsKey(cshort)) return (true);
             else return (false);
 
         }
 
         public string Parameter(int parmnum)
         {
-            string cshort = CMD_SWITCH_PRM_L.Trim('#') + parmnum.ToString();
-            string clong = CMD_SWITCH_PRM_S.Trim('#') + parmnum.ToString();
+            string clong = CMD_SWITCH_PRM_L.Trim('#') + parmnum.ToString();
+            string cshort = CMD_SWITCH_PRM_S.Trim('#') + parmnum.ToString();
 
-            if (dSwitches.ContainsKey(cshort)) return (dSwitches[cshort]);
-            else if (dSwitches.ContainsKey(clong)) return (dSwitches[clong]);
+            if (dSwitches.ContainsKey(clong)) return (dSwitches[clong]);
+            else if (dSwitches.ContainsKey(cshort)) return (dSwitches[cshort]);
             else return ("");
 
         }
 
         public bool IsValue(int valuenum)
         {
-            string cshort = CMD_SWITCH_VAL_L.Trim('#') + valuenum.ToString();
-            string clong = CMD_SWITCH_VAL_S.Trim('#') + valuenum.ToString();
+            string clong = CMD_SWITCH_VAL_L.Trim('#') + valuenum.ToString();
+            string cshort = CMD_SWITCH_VAL_S.Trim('#') + valuenum.ToString();
 
-            if (dSwitches.ContainsKey(cshort)) return (true);
-            else if (dSwitches.ContainsKey(clong)) return (true);
+            if (dSwitches.ContainsKey(clong)) return (true);
+            else if (dSwitches.ContainsKey(cshort)) return (true);
             else return (false);
 
         }
 
         public string Value(int valuenum)
         {
-            string cshort = CMD_SWITCH_VAL_L.Trim('#') + valuenum.ToString();
-            string clong = CMD_SWITCH_VAL_S.Trim('#') + valuenum.ToString();
+            string clong = CMD_SWITCH_VAL_L.Trim('#') + valuenum.ToString();
+            string cshort = CMD_SWITCH_VAL_S.Trim('#') + valuenum.ToString();
 
-            if (dSwitches.ContainsKey(cshort)) return (dSwitches[cshort]);
-            else if (dSwitches.ContainsKey(clong)) return (dSwitches[clong]);
+            if (dSwitches.ContainsKey(clong)) return (dSwitches[clong]);
+            else if (dSwitches.ContainsKey(cshort)) return (dSwitches[cshort]);
             else return ("");
 
         }
@@ -304,14 +304,14 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
         
         private bool setMaxParam()
         {
-            string cshort = CMD_SWITCH_PRM_L.Trim('#');
-            string clong = CMD_SWITCH_PRM_S.Trim('#');
+            string clong = CMD_SWITCH_PRM_L.Trim('#');
+            string cshort = CMD_SWITCH_PRM_S.Trim('#');
             int iMax = 0;
             bool retVal = false;
         
             foreach (string sKey in dSwitches.Keys) {
                 string sCompare = sKey.Trim('0', '1', '2', '3', '4', '5', '6', '7', '8', '9');
-                if (sCompare == cshort || sCompare == clong) {
+                if (sCompare == clong || sCompare == cshort) {
                     string cTmp = "";
                     for (int iLoop = sKey.Length - 1; iLoop >= 0; iLoop--)
                     {
@@ -365,8 +365,8 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
 
                         if (sFuncParm.Length > 0) {
                             while (i < sFuncParm.Length && iFuncParmCount < 128) {
-                                if (sFuncParm[i] == '\'') { i++; sFuncParms[iFuncParmCount] = recurseString(sFuncParm.Substring(i), '\'', ref i); string sTmp = recurseString(sFuncParm.Substring(i), ',', ref i); iFuncParmCount++; }
-                                else if (sFuncParm[i] == '"') { i++; sFuncParms[iFuncParmCount] = recurseString(sFuncParm.Substring(i), '"', ref i); string sTmp = recurseString(sFuncParm.Substring(i), ',', ref i); iFuncParmCount++; }
+                                if (sFuncParm[i] == '\'') { i++; sFuncParms[iFuncParmCount] = recurseString(sFuncParm.Substring(i), '\'', ref i); recurseString(sFuncParm.Substring(i), ',', ref i); iFuncParmCount++; }
+                                else if (sFuncParm[i] == '"') { i++; sFuncParms[iFuncParmCount] = recurseString(sFuncParm.Substring(i), '"', ref i); recurseString(sFuncParm.Substring(i), ',', ref i); iFuncParmCount++; }
                                 else if (sFuncParm[i] == ',') { i++; sFuncParms[iFuncParmCount] = ""; iFuncParmCount++; }
                                 else if (sFuncParm[i] == ' ') { i++; }
                                 else { sFuncParms[iFuncParmCount] = recurseString(sFuncParm.Substring(i), ',', ref i); iFuncParmCount++; }
@@ -378,12 +378,8 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
 
                         //     VALUE SWITCHES
                         //
-                        string sValSwitch;
-
-                        string cshort = CMD_SWITCH_VAL_L.Trim('#') + iLoop.ToString();
-                        string clong = CMD_SWITCH_VAL_S.Trim('#') + iLoop.ToString();
-
-                        sValSwitch = cshort;
+                        string clong = CMD_SWITCH_VAL_L.Trim('#') + iLoop.ToString();
+                        string cshort = CMD_SWITCH_VAL_S.Trim('#') + iLoop.ToString();
 
                         try
                         {
@@ -400,7 +396,7 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
                                 myAssembly = Assembly.LoadFrom(sLibName);
                             }
 
-                            Type[] types = myAssembly.GetTypes();
+                            myAssembly.GetTypes();
 
                             VELLERO.CommunicationGrid.Share.Interface.IFunction RunFunction = (VELLERO.CommunicationGrid.Share.Interface.IFunction)myAssembly.CreateInstance("VELLERO.CommunicationGrid.Function." + sFunc);
 
@@ -410,13 +406,13 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
 
                             sResult = RunFunction.Run(parameters);
 
-                            if (dSwitches.ContainsKey(sValSwitch)) dSwitches[sValSwitch] = sResult;
-                            else if (dSwitches.ContainsKey(clong)) dSwitches[clong] = sResult;
+                            if (dSwitches.ContainsKey(clong)) dSwitches[clong] = sResult;
+                            else if (dSwitches.ContainsKey(cshort)) dSwitches[cshort] = sResult;
                         }
                         catch
                         {
-                            if (dSwitches.ContainsKey(sValSwitch)) dSwitches[sValSwitch] = "ERR";
-                            else if (dSwitches.ContainsKey(clong)) dSwitches[clong] = "ERR";
+                            if (dSwitches.ContainsKey(clong)) dSwitches[clong] = "ERR";
+                            else if (dSwitches.ContainsKey(cshort)) dSwitches[cshort] = "ERR";
 
                             eError = dbx_error_enum.dFunction_Call;
                             return (bRetVal);
