@@ -54,7 +54,6 @@ namespace VELLERO.CommunicationGrid.dbx.Data
       DataTable dtTable;
       OleDbDataReader rdData;
       int iColumnCount;
-      int iRowCount;
       object[] objData;
       int iArrayCount;
       try
@@ -76,8 +75,8 @@ namespace VELLERO.CommunicationGrid.dbx.Data
           while (rdData.Read()) 
           {
             // Create a array for the row
-            iRowCount = Columns.Count + Constants.Count;
-            objData = new Object[iRowCount];
+            iColumnCount = Columns.Count + Constants.Count;
+            objData = new Object[iColumnCount];
 
             // Transfer the row from reader to array
             rdData.GetValues(objData);
