@@ -119,11 +119,11 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
           textWriter.Close();
 
           // Load stylesheet
-          XslCompiledTransform Esempio = new XslCompiledTransform();
-          Esempio.Load(configuration.Stylesheet);
+          XslCompiledTransform objTransform = new XslCompiledTransform();
+          objTransform.Load(configuration.Stylesheet);
 
           // Apply the stylesheet to the input file and write to Output file
-          Esempio.Transform(sFile, configuration.Output);
+          objTransform.Transform(sFile, configuration.Output);
 
           // Destroy temporary file
           VELLERO.CommunicationGrid.Share.Data.File.Delete(sFile);
