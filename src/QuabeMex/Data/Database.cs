@@ -42,7 +42,7 @@ namespace VELLERO.CommunicationGrid.dbx.Data
     ///   }
     /// catch (Exception e)
     /// {
-    ///   throw new Exception(e.Message.ToString());
+    ///   throw new Exception(e.Message);
     /// }
     /// </code>
     /// </remarks>
@@ -99,7 +99,7 @@ namespace VELLERO.CommunicationGrid.dbx.Data
       }
       catch (Exception e)
       {
-        throw new Exception(e.Message.ToString());
+        throw new Exception(e.Message);
       } // end try
 
       // Return the result
@@ -132,7 +132,7 @@ namespace VELLERO.CommunicationGrid.dbx.Data
       catch (System.Exception e)
       {
         // Error found
-        throw new System.Exception(e.Message.ToString());
+        throw new System.Exception(e.Message);
       }
       // return the query result
       return _QueryResult;

@@ -375,7 +375,7 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
       }
       catch (System.Exception e)
       {
-        throw new System.Exception(e.Message.ToString());
+        throw new System.Exception(e.Message);
       } // end try
       objEncrypt = new VELLERO.CommunicationGrid.Share.Logic.Encryption();
       // Decrypt the Password
@@ -410,7 +410,7 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
       }
       catch (System.Exception e)
       {
-        throw new System.Exception(e.Message.ToString());
+        throw new System.Exception(e.Message);
       }
       // Validate the configuration data
       validate();

@@ -93,7 +93,7 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
       }
       catch (System.Exception e)
       {
-        throw new System.Exception(e.Message.ToString());
+        throw new System.Exception(e.Message);
       }
       return bResult;
     }
@@ -143,7 +143,7 @@ namespace VELLERO.CommunicationGrid.dbx.Logic
       }
       catch (System.Exception e)
       {
-        throw new System.Exception(e.Message.ToString());
+        throw new System.Exception(e.Message);
       }
     }
 	}

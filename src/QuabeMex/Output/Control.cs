@@ -122,8 +122,8 @@ namespace VELLERO.CommunicationGrid.dbx.Output
         {
           objCommand = new Logic.Command(args);
           objLogfile = new Share.Output.Logfile(objCommand.Logfile);
-          if (objCommand.IsVerbose) cerr.WriteLine(e.Message.ToString());
-          if (objCommand.IsLogfile) objLogfile.LogToFile(e.Message.ToString(), Share.Output.Logfile.logtype_enum.lErr_Critical);
+          if (objCommand.IsVerbose) cerr.WriteLine(e.Message);
+          if (objCommand.IsLogfile) objLogfile.LogToFile(e.Message, Share.Output.Logfile.logtype_enum.lErr_Critical);
         }
         catch { }
         // Error Return Code
