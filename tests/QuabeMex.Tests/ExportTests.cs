@@ -4,7 +4,7 @@ using Xunit;
 namespace VELLERO.CommunicationGrid.dbx.Tests
 {
   /// <summary>
-  /// The export jobs against the tests' PostgreSQL database (tests/run.sh sets it up).</summary>
+  /// The exports against the tests' PostgreSQL database (tests/run.sh sets it up).</summary>
   public class ExportTests
   {
     private const string ITEMS = "<sql><![CDATA[SELECT id, name, price FROM item WHERE id <= {last} ORDER BY id]]></sql>\n"
